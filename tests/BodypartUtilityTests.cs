@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using MechaniteForge;
 using MechaniteForge.Logic;
 using Verse;
 using Xunit;
@@ -87,6 +90,16 @@ namespace MechaniteForge.Tests
             Assert.Same(outside, hediffs[3]);
             Assert.True(onArm.removed && onHand.removed);
             Assert.False(outside.removed);
+        }
+
+        [Fact]
+        public void LoadingTheModBindsEachDefOfFieldToItsDef()
+        {
+            ModLoader.LoadMod(Path.Combine(AppContext.BaseDirectory, "../../../.."), typeof(MFHediffDefOf).Assembly);
+
+            Assert.Equal("MFProtoBodypart", MFHediffDefOf.MFProtoBodypart.defName);
+            Assert.Equal("MFCuredBodypart", MFHediffDefOf.MFCuredBodypart.defName);
+            Assert.Equal("MFBastionHigh", MFHediffDefOf.MFBastionHigh.defName);
         }
     }
 }
