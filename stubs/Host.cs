@@ -25,6 +25,7 @@ namespace Verse
 
     public class BodyPartRecord
     {
+        public string label;
         public List<BodyPartRecord> parts = new List<BodyPartRecord>();
     }
 
