@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using MechaniteForge;
 using MechaniteForge.Logic;
 using Verse;
 using Xunit;
