@@ -21,6 +21,7 @@ namespace Verse
     public class HediffDef
     {
         public string defName;
+        public Type hediffClass = typeof(Hediff);
     }
 
     public class BodyPartRecord
@@ -29,10 +30,18 @@ namespace Verse
         public List<BodyPartRecord> parts = new List<BodyPartRecord>();
     }
 
+    public struct DamageInfo
+    {
+    }
+
     public class Hediff
     {
         public HediffDef def;
         public BodyPartRecord Part;
+
+        public virtual void PostAdd(DamageInfo? dinfo)
+        {
+        }
 
         public virtual void PostRemoved()
         {
@@ -42,6 +51,11 @@ namespace Verse
     public class HediffSet
     {
         public List<Hediff> hediffs = new List<Hediff>();
+
+        // The stand-in keeps no caches, so there is nothing to dirty.
+        public void DirtyCache()
+        {
+        }
     }
 
     public class Pawn_HealthTracker
@@ -58,7 +72,10 @@ namespace Verse
     {
         public static Hediff MakeHediff(HediffDef def, Pawn pawn, BodyPartRecord part)
         {
-            return new Hediff { def = def, Part = part };
+            var hediff = (Hediff)Activator.CreateInstance(def.hediffClass);
+            hediff.def = def;
+            hediff.Part = part;
+            return hediff;
         }
     }
 

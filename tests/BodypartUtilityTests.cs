@@ -11,11 +11,16 @@ namespace MechaniteForge.Tests
     {
         class TrackedHediff : Hediff
         {
-            public bool removed;
+            public bool removed, added;
 
             public override void PostRemoved()
             {
                 removed = true;
+            }
+
+            public override void PostAdd(DamageInfo? dinfo)
+            {
+                added = true;
             }
         }
 
@@ -78,7 +83,7 @@ namespace MechaniteForge.Tests
             var onHand = Add(hand, A);
             var other = Add(hand, B);
             var outside = Add(leg, A);
-            var cured = new HediffDef { defName = "cured" };
+            var cured = new HediffDef { defName = "cured", hediffClass = typeof(TrackedHediff) };
 
             pawn.ReplaceHediffFromBodypart(arm, A, cured);
 
@@ -89,6 +94,7 @@ namespace MechaniteForge.Tests
             Assert.Same(outside, hediffs[3]);
             Assert.True(onArm.removed && onHand.removed);
             Assert.False(outside.removed);
+            Assert.True(((TrackedHediff)hediffs[0]).added && ((TrackedHediff)hediffs[1]).added);
         }
 
         [Fact]
