@@ -315,12 +315,11 @@ namespace MechaniteForge.Logic
                         var hediff = hediffs[j];
                         if (hediff.Part == part && hediff.def == hediffDef)
                         {
-                            var hed = hediffs[j];
                             // Works on the list directly: remove, notify with PostRemoved, then
                             // insert at the same position, run PostAdd and dirty the set's caches.
                             // The order of the other hediffs is kept.
                             hediffs.RemoveAt(j);
-                            hed.PostRemoved();
+                            hediff.PostRemoved();
                             // The new hediff is built from the def alone, so severity and other
                             // state of the old hediff are not carried over.
                             Hediff newHediff = HediffMaker.MakeHediff(replaceWithDef, pawn, part);
